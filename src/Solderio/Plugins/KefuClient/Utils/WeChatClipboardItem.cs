@@ -44,3 +44,19 @@ internal sealed class WeChatClipboardItem
     /// <summary>Creates a file item.</summary>
     public static WeChatClipboardItem FileItem(string path) => new(WeChatClipboardItemKind.File, path: path);
 }
+
+/// <summary>Kind of payload held by a clipboard item.</summary>
+internal enum WeChatClipboardItemKind
+{
+    /// <summary>Text held in Text.</summary>
+    Text,
+
+    /// <summary>Image file path held in Path.</summary>
+    ImagePath,
+
+    /// <summary>In-memory image held in Image.</summary>
+    Image,
+
+    /// <summary>General file path held in Path.</summary>
+    File,
+}
