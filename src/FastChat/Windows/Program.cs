@@ -55,7 +55,7 @@ internal static class Program
         }
         catch (Exception error) when (error is FormatException or ArgumentException)
         {
-            Console.Error.WriteLine(error); // DEBUG
+            Console.Error.WriteLine(error.Message);
         }
         Console.Error.WriteLine(Usage);
         return 2;
