@@ -3,8 +3,6 @@
  * delegates so callers can supply real writes or counters. Any exception from a step counts as a
  * failed attempt and is discarded.
  */
-using System.Runtime.InteropServices;
-
 namespace FastChat.Windows;
 
 /// <summary>Executes old Windows clipboard fallback chains with their original ordered waits.</summary>

@@ -5,7 +5,6 @@
  * recording sleep in place of real clipboard writes and Thread.Sleep. Every check goes through
  * Require, so a failing case surfaces as an exception rather than a return value.
  */
-using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace FastChat.Windows;
