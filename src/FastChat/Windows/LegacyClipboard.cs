@@ -90,10 +90,6 @@ internal static class LegacyClipboard
     /// <param name="items">The ordered upstream-style items.</param>
     internal static void CopyMixed(Item[] items)
     {
-        // Two attempts with one 50 ms wait between them; declaring the local function runs
-        // nothing, so the STA check still precedes any write.
-        bool TryClipboard(Action write) => ClipboardRecovery.Try(write, 2, 50, Thread.Sleep, false);
-
         if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
         {
             throw new PlatformFailure("clipboard_thread", "Clipboard requires the helper STA thread");
@@ -111,20 +107,20 @@ internal static class LegacyClipboard
             // bitmap of the first image plus text, then a file drop of the images only. Other-file
             // paths are written nowhere in this branch, so text with a.png and c.mp4 puts only the
             // text and a.png on the clipboard.
-            copied = (bucket.OrderedParts.Count > 0 && TryClipboard(() =>
+            copied = (bucket.OrderedParts.Count > 0 && TryOuterClipboard(() =>
             {
                 var data = new DataObject();
                 data.SetData(DataFormats.Html, MixedCopyPlan.BuildCfHtml(bucket.OrderedParts));
                 if (text is not null) data.SetText(text);
                 Clipboard.SetDataObject(data, true);
-            })) || (bucket.HasImages && TryClipboard(() => CopyMixedImage(bucket, text))) ||
-                TryClipboard(() => CopyMixedFilePayload(bucket, text, false));
+            })) || (bucket.HasImages && TryOuterClipboard(() => CopyMixedImage(bucket, text))) ||
+                TryOuterClipboard(() => CopyMixedFilePayload(bucket, text, false));
         }
         else
         {
             // Text, images and other files go into one data object, so a.png and c.mp4 with no
             // text become a two-path file drop.
-            copied = TryClipboard(() => CopyMixedFilePayload(bucket, text, true));
+            copied = TryOuterClipboard(() => CopyMixedFilePayload(bucket, text, true));
         }
         if (!copied) throw new PlatformFailure("clipboard_failed", "Clipboard write failed after the original recovery sequence");
     }
