@@ -30,7 +30,7 @@ internal static class PlanChecks
             // The list pattern demands exactly one step with Enter set, and the waits must be 200
             // ms before paste and 300 ms after.
             Require(steps.Length == 1 && steps[0].Clipboard == ClipboardMode.WeChatRich &&
-                    steps is [ { Items: var _, Enter: true } ] && steps[0].Items.SequenceEqual(mixed) &&
+                    steps is [ { Enter: true } ] && steps[0].Items.SequenceEqual(mixed) &&
                     steps[0].BeforePasteMs == 200 && steps[0].AfterPasteMs == 300);
         });
         yield return ("WeWork selects the original active HTML writer including attachment inputs", () =>
@@ -135,7 +135,7 @@ internal static class PlanChecks
             // Image plus video with no text has an other file and no text, so rich routing is
             // refused; a lone image has no other file, so it is allowed.
             Require(MixedCopyPlan.GoRich(MixedCopyPlan.Collect([new("file", "a.png", "image"), new("file", "c.mp4", "video")])) is false);
-            Require(MixedCopyPlan.GoRich(MixedCopyPlan.Collect([new("file", "a.png", "image")])) is not false);
+            Require(MixedCopyPlan.GoRich(MixedCopyPlan.Collect([new("file", "a.png", "image")])));
 
             // Offsets are byte counts, so the fragment is cut from the UTF-8 bytes rather than
             // from the string, and EndHTML must equal the total byte length.
