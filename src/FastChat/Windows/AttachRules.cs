@@ -14,7 +14,7 @@ internal static class AttachRules
         if (owned || width < 300 || height < 300) return false;
         if (!SendPlan.IsWeChat(processName)) return true;
         if (title is not "微信" and not "Weixin") return false;
-        string[] page = ["网页", "消息阅读", "公众号", "文章"];
-        return page.All(part => !title.Contains(part, StringComparison.Ordinal)) && width >= 650 && height >= 560;
+        string[] pageTitleParts = ["网页", "消息阅读", "公众号", "文章"];
+        return pageTitleParts.All(part => !title.Contains(part, StringComparison.Ordinal)) && width >= 650 && height >= 560;
     }
 }
